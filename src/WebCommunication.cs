@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+
+namespace PrintKOT
+{
+    /// <summary>
+    /// Newtonsoft.Json is imported here, yet this class holds no members.
+    /// </summary>
+    class WebCommunication
+    {
+        public WebCommunication()
+        {
+        }
+    }
+}
