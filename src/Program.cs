@@ -1627,8 +1627,9 @@ namespace PrintKOT
                         System.Threading.Thread.Sleep(1000);
                     }
 
-                    // The URL uses the timestamp parameter passed in when polling started.
-                    var apiEndPoint = string.Format("{0}/api/Restaurant/{1}/PrintKOTv2/{2}", runTimeInformation.HostURL, runTimeInformation.RestaurantId, timestamp);
+                    // The URL carries lastPollingTimeStamp: the start time at first, then the TimeStamp
+                    // of the last successful answer.
+                    var apiEndPoint = string.Format("{0}/api/Restaurant/{1}/PrintKOTv2/{2}", runTimeInformation.HostURL, runTimeInformation.RestaurantId, lastPollingTimeStamp);
 
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(apiEndPoint);
                     request.Timeout = 30 * 1000;
