@@ -91,8 +91,7 @@ namespace PrintKOT.Tests
         public void Start(string input = "")
         {
             program = Start("mono", "PrintKOT.exe", console, App);
-            program.StandardInput.Write(input);
-            program.StandardInput.Flush();
+            Type(input);
         }
 
         public void Type(string input)
