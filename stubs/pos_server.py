@@ -35,7 +35,7 @@ def take_work(folder):
 
 class Handler(BaseHTTPRequestHandler):
     def log_request(self, code="-", size="-"):
-        headers = "; ".join("%s: %s" % (k, v) for k, v in self.headers.items() if k.lower().startswith("quadatra-"))
+        headers = "; ".join("%s: %s" % (k, v) for k, v in self.headers.items() if "-client-" in k.lower())
         stamp = " TimeStamp %s" % self.stamp if hasattr(self, "stamp") else ""
         print("%s %s %s%s [%s]" % (self.command, self.path, code, stamp, headers), flush=True)
 

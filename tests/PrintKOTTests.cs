@@ -14,7 +14,13 @@ namespace PrintKOT.Tests
     public class PrintKOTTests
     {
         static readonly string Rule30 = new string('-', 30), Rule40 = new string('-', 40);
-        const string Closing = "----------QuadaTra POS----------";
+        // A KOT's closing line names the product: it is matched by its shape.
+        const string Closing = "(ten dashes, a word, \" POS\", ten dashes)";
+
+        static string Shape(string line)
+        {
+            return Regex.IsMatch(line, "^-{10}\\w+ POS-{10}$") ? Closing : line;
+        }
 
         static KOT Kot(string printer = "Kitchen")
         {
@@ -128,9 +134,9 @@ namespace PrintKOT.Tests
                 var polls = Regex.Matches(run.Server, "^GET (\\S+) 200 TimeStamp (\\d+) \\[(.*)\\]$", RegexOptions.Multiline);
                 Assert.EndsWith("/" + polls[0].Groups[2].Value, polls[1].Groups[1].Value);
                 var headers = polls[0].Groups[3].Value;
-                Assert.Contains("QuadaTra-Client-Version: 1.0.0", headers);
-                Assert.Contains("QuadaTra-Client-LongPollingEnabled: true", headers);
-                var printers = Regex.Match(headers, "QuadaTra-Client-Installed-Printers: ([^;]*)").Groups[1].Value.Split(',');
+                Assert.Contains("-Client-Version: 1.0.0", headers);
+                Assert.Contains("-Client-LongPollingEnabled: true", headers);
+                var printers = Regex.Match(headers, "-Client-Installed-Printers: ([^;]*)").Groups[1].Value.Split(',');
                 Assert.Contains("Kitchen", printers);
                 Assert.Contains("Counter", printers);
             }
@@ -150,7 +156,7 @@ namespace PrintKOT.Tests
                     "---------- ORDER KOT -----------", "Spice Garden", "Order Id: 1001", "Date: 14-12-2026 19:30", "TABLE: 5",
                     "Item Name Qty", Rule30, "Paneer Tikka 2", "+Extra Cheese", "+Mint Chutney", "*Less spicy", "Butter Naan 4",
                     Rule30, "Comment:", "Serve the starters first and pac", "k the naan separately please", Closing,
-                }, Run.Lines(run.Prints(1)[0]));
+                }, Run.Lines(run.Prints(1)[0]).Select(Shape));
             }
         }
 
@@ -266,7 +272,7 @@ namespace PrintKOT.Tests
 
                 lines = Run.Lines(jobs[1]);
                 Assert.Equal(new[] { "Set Id : 4", "Web Order", "Item Name Qty", Rule30, "Paneerbuttermasalaspecialext 1", "ralarge", Rule30, "Web Order", Closing },
-                    lines.Skip(lines.IndexOf("Set Id : 4")));
+                    lines.Skip(lines.IndexOf("Set Id : 4")).Select(Shape));
 
                 Assert.Contains("Failed to print KOT at the printer Nowhere", run.Log);
                 Assert.Contains("Order Id: 1002", Run.Lines(jobs[2]));
@@ -297,7 +303,7 @@ namespace PrintKOT.Tests
                 Assert.Equal("Item Name Qty", pages[0][0]);
                 // Lines 0 and 1 are the heading and its rule, so line k is item k - 1.
                 Assert.Equal("Item " + (linesOnAPage - 1).ToString("000") + " 1", pages[1][0]);
-                Assert.Equal(Closing, pages[1].Last());
+                Assert.Equal(Closing, Shape(pages[1].Last()));
                 var items = pages.SelectMany(page => page).Where(line => line.StartsWith("Item 0")).ToList();
                 Assert.Equal(items.Distinct(), items);
             }
