@@ -905,6 +905,7 @@ namespace PrintKOT
 
                         RectangleF rectF = new RectangleF(leftPosition, topPosition, imageWidthInPX, imageHeightInPX);
                         ev.Graphics.DrawImage(logoImage, rectF);
+                        logoImage.Dispose();
 
                         // The logo's own top offset is added to y as well as its height. The text
                         // below therefore clears the image wherever it was placed.
@@ -1265,6 +1266,7 @@ namespace PrintKOT
                         y = y + 10;
                         RectangleF rectF = new RectangleF(leftPosition, y, imageWidthInPX, imageHeightInPX);
                         ev.Graphics.DrawImage(qrCodeImage, rectF);
+                        qrCodeImage.Dispose();
 
                         y += ((int)imageHeightInPX + 5);
 
@@ -1286,6 +1288,11 @@ namespace PrintKOT
                             // numbers and advances paperLineNumber. The extra Add here records the
                             // next number after the title.
                             y = PrintTextOnPaperForBill(bill.QRCodeTitle, bill.CharPerLine, ev, ref lineNumberInPaper, drawBrush, x, y, headerFont, true);
+
+                            if (y == -1)
+                            {
+                                return;
+                            }
 
                             y = y + 5;
 
@@ -1347,7 +1354,7 @@ namespace PrintKOT
                     throw new ApplicationException(word + " length is more than the number of char allowed so we will use the old method");
                 }
 
-                if (restOfTheString.Length + word.Length <= numberOfCharAvailable)
+                if ((restOfTheString + " " + word).TrimStart().Length <= numberOfCharAvailable)
                 {
                     restOfTheString += (" " + word);
                     // The TrimStart removes the leading space added when the first word goes onto

@@ -325,9 +325,29 @@ namespace PrintKOT.Tests
                 bill.QRCodeWidth = bill.QRCodeHeight = 80;
                 bill.QRCodeLeftPosition = 90;
                 bill.QRCodeTitle = "Scan to pay";
-                run.Queue("7", bills: new List<Bill> { bill });
+                // A bill of rules and the grand total whose QR code ends at the page bottom, so
+                // that its title crosses it: the footer goes on to a second page.
+                var low = NewBill("1002");
+                low.HideDisplayDate = low.HideBillNumber = low.HideTableNumber = true;
+                low.HeaderLinesV2 = null;
+                low.SubHeaderLines = new List<string>();
+                low.Items = new List<OrderItem>();
+                low.BillComponents = new List<KeyValuePair<string, string>>();
+                low.PrintQRCode = true;
+                low.QRCodeWidth = 80;
+                low.QRCodeTitle = "Scan to pay";
+                var line = (int)new Font(low.FontName, low.FontSize, FontStyle.Bold).GetHeight() + 5;
+                var total = (int)new Font(low.FontName, low.FontSize + 2, FontStyle.Bold).GetHeight() + 10;
+                var bottom = new PrinterSettings { PrinterName = "Counter" }.DefaultPageSettings.PaperSize.Height - 20;
+                // Five rules and the column heading lie above the QR code, which starts 10 lower.
+                low.QRCodeHeight = bottom - (low.TopPadding + 6 * line + total) - 15;
+                run.Queue("7", bills: new List<Bill> { bill, low });
                 run.Start();
-                var job = run.Prints(1)[0];
+                var jobs = run.Prints(2);
+                var job = jobs[0];
+                var pages = Run.Pages(jobs[1]);
+                Assert.Equal(2, pages.Count);
+                Assert.Equal(new[] { "Thank you, visit again" }, pages[1]);
 
                 Assert.Contains("Scan to pay", Run.Lines(job));
                 using (var picture = Run.Picture(job))
