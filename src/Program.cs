@@ -60,7 +60,7 @@ namespace PrintKOT
             if (IsSettingFileCreated())
             {
                 Console.WriteLine("Setting file found in the system. We will get the detail from the setting file");
-                PopupateRunTimeInformation(runTimeInformation);
+                PopulateRunTimeInformation(runTimeInformation);
             }
             else
             {
@@ -185,7 +185,7 @@ namespace PrintKOT
 
                 Console.WriteLine();
 
-                PouplateInstalledPrintersList();
+                PopulateInstalledPrintersList();
 
                 Console.WriteLine("All Installed Printers On This Computer");
                 Console.WriteLine(SeparatorLine);
@@ -1757,7 +1757,7 @@ namespace PrintKOT
         /// Failures here are only written to the console. The list may then be partly filled or
         /// empty, and an empty list is still sent to the server.
         /// </summary>
-        private static void PouplateInstalledPrintersList()
+        private static void PopulateInstalledPrintersList()
         {
             try
             {
@@ -1884,7 +1884,7 @@ namespace PrintKOT
         /// name. The last two may be empty or missing. The file must have at least two lines,
         /// otherwise indexing throws.
         /// </summary>
-        private static void PopupateRunTimeInformation(RuntimeInformation runtimeInformation)
+        private static void PopulateRunTimeInformation(RuntimeInformation runtimeInformation)
         {
             if (!File.Exists(GetSettingPath()))
             {
