@@ -1505,18 +1505,18 @@ namespace PrintKOT
                     // The three columns take 50%, 16% and 34% of the width. For example, at width
                     // 32 they get 16, 5 and 10 columns (int truncation). The middle and right
                     // texts are moved into place by left-padding.
-                    var third = (int)((((line[0].FontSize == FontSize.Large ? content.CharPerLineForMostImportant : content.CharPerLine)) * 0.5));
-                    var quantPaddingCharCount = (int)((((line[1].FontSize == FontSize.Large ? content.CharPerLineForMostImportant : content.CharPerLine)) * 0.16));
-                    var quantityPaddingCharCount = (int)((((line[2].FontSize == FontSize.Large ? content.CharPerLineForMostImportant : content.CharPerLine)) * 0.34));
+                    var firstColumnWidth = (int)((((line[0].FontSize == FontSize.Large ? content.CharPerLineForMostImportant : content.CharPerLine)) * 0.5));
+                    var secondColumnWidth = (int)((((line[1].FontSize == FontSize.Large ? content.CharPerLineForMostImportant : content.CharPerLine)) * 0.16));
+                    var thirdColumnWidth = (int)((((line[2].FontSize == FontSize.Large ? content.CharPerLineForMostImportant : content.CharPerLine)) * 0.34));
 
-                    int y1 = PrintTextOnPaperForThermalContent(line[0].Content, third - 1, ev, ref lineNumberInPaper, drawBrush, x, y,
+                    int y1 = PrintTextOnPaperForThermalContent(line[0].Content, firstColumnWidth - 1, ev, ref lineNumberInPaper, drawBrush, x, y,
                                                 (line[0].FontSize == FontSize.Large ? textFont : headerFont), line[0].TextAlignment == TextAlignment.Center);
 
                     // The middle part's font is chosen from the first part's size, not its own.
-                    int y2 = PrintTextOnPaperForThermalContent(line[1].Content.PadLeft(third + line[1].Content.Length), third + quantPaddingCharCount - 1, ev, ref lineNumberInPaper, drawBrush, x, y,
+                    int y2 = PrintTextOnPaperForThermalContent(line[1].Content.PadLeft(firstColumnWidth + line[1].Content.Length), firstColumnWidth + secondColumnWidth - 1, ev, ref lineNumberInPaper, drawBrush, x, y,
                                                 (line[0].FontSize == FontSize.Large ? textFont : headerFont), true);
 
-                    int y3 = PrintTextOnPaperForThermalContent(line[2].Content.PadLeft((line[2].FontSize == FontSize.Large ? content.CharPerLineForMostImportant : content.CharPerLine) - 2), third + quantPaddingCharCount + quantityPaddingCharCount,
+                    int y3 = PrintTextOnPaperForThermalContent(line[2].Content.PadLeft((line[2].FontSize == FontSize.Large ? content.CharPerLineForMostImportant : content.CharPerLine) - 2), firstColumnWidth + secondColumnWidth + thirdColumnWidth,
                                                 ev, ref lineNumberInPaper, drawBrush, x, y, (line[2].FontSize == FontSize.Large ? textFont : headerFont), line[2].TextAlignment == TextAlignment.Center);
 
                     y = Math.Max(y3, Math.Max(y1, y2));
