@@ -405,8 +405,8 @@ namespace PrintKOT
             var headerFont = new Font(KOTData.FontName, KOTData.FontSize, FontStyle.Bold);
             var headerFontHeight = (int)headerFont.GetHeight();
 
-            var KOTFontSize = new Font(KOTData.FontName, KOTData.FontSize + 1, FontStyle.Bold);
-            var KOTFontHeight = (int)KOTFontSize.GetHeight();
+            var KOTFont = new Font(KOTData.FontName, KOTData.FontSize + 1, FontStyle.Bold);
+            var KOTFontHeight = (int)KOTFont.GetHeight();
 
             var textToPrint = string.Empty;
 
@@ -424,7 +424,7 @@ namespace PrintKOT
             {
                 if (!KOT_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(lineNumberInPaper))
                 {
-                    ev.Graphics.DrawString(textToPrint, KOTFontSize, drawBrush, x, y, new StringFormat());
+                    ev.Graphics.DrawString(textToPrint, KOTFont, drawBrush, x, y, new StringFormat());
                     KOT_LINE_NUMBER_PRINTED_LOOKUP.Add(lineNumberInPaper, true);
                     y = y + KOTFontHeight + 5;
                     // The line that crosses the bottom margin has already been drawn and recorded.
@@ -571,7 +571,7 @@ namespace PrintKOT
 
                 if (!KOT_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(lineNumberInPaper))
                 {
-                    ev.Graphics.DrawString(textToPrint, KOTFontSize, drawBrush, x, y, new StringFormat());
+                    ev.Graphics.DrawString(textToPrint, KOTFont, drawBrush, x, y, new StringFormat());
                     KOT_LINE_NUMBER_PRINTED_LOOKUP.Add(lineNumberInPaper, true);
                     y = y + KOTFontHeight + 10;
                     if (NextPage(ev, y))
@@ -591,7 +591,7 @@ namespace PrintKOT
 
             if (!KOT_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(lineNumberInPaper))
             {
-                graphics.DrawString(textToPrint, KOTFontSize, new SolidBrush(Color.Black), x, y);
+                graphics.DrawString(textToPrint, KOTFont, new SolidBrush(Color.Black), x, y);
                 KOT_LINE_NUMBER_PRINTED_LOOKUP.Add(lineNumberInPaper, true);
                 y = y + KOTFontHeight + 5;
                 if (NextPage(ev, y))
@@ -604,7 +604,7 @@ namespace PrintKOT
 
             if (!KOT_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(lineNumberInPaper))
             {
-                graphics.DrawString(FillCompleteLine('-', KOTData.CharPerLine), KOTFontSize, new SolidBrush(Color.Black), x, y);
+                graphics.DrawString(FillCompleteLine('-', KOTData.CharPerLine), KOTFont, new SolidBrush(Color.Black), x, y);
                 KOT_LINE_NUMBER_PRINTED_LOOKUP.Add(lineNumberInPaper, true);
                 y = y + KOTFontHeight + 5;
                 if (NextPage(ev, y))
@@ -625,7 +625,7 @@ namespace PrintKOT
                 {
                     if (!KOT_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(lineNumberInPaper))
                     {
-                        ev.Graphics.DrawString(stringToPrint, KOTFontSize, drawBrush, x, y, new StringFormat());
+                        ev.Graphics.DrawString(stringToPrint, KOTFont, drawBrush, x, y, new StringFormat());
                         y = y + KOTFontHeight + 5;
                         KOT_LINE_NUMBER_PRINTED_LOOKUP.Add(lineNumberInPaper, true);
                         if (NextPage(ev, y))
@@ -728,7 +728,7 @@ namespace PrintKOT
                 textToPrint = FillCompleteLine('-', KOTData.CharPerLine);
                 if (!KOT_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(lineNumberInPaper))
                 {
-                    ev.Graphics.DrawString(textToPrint, KOTFontSize, drawBrush, x, y, new StringFormat());
+                    ev.Graphics.DrawString(textToPrint, KOTFont, drawBrush, x, y, new StringFormat());
                     KOT_LINE_NUMBER_PRINTED_LOOKUP.Add(lineNumberInPaper, true);
                     y = y + KOTFontHeight + 5;
                     if (NextPage(ev, y))
@@ -755,7 +755,7 @@ namespace PrintKOT
 
                 if (!KOT_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(lineNumberInPaper))
                 {
-                    ev.Graphics.DrawString(textToPrint, KOTFontSize, drawBrush, x, y, new StringFormat());
+                    ev.Graphics.DrawString(textToPrint, KOTFont, drawBrush, x, y, new StringFormat());
                     KOT_LINE_NUMBER_PRINTED_LOOKUP.Add(lineNumberInPaper, true);
                     y = y + KOTFontHeight + 5;
                     if (NextPage(ev, y))
@@ -883,7 +883,7 @@ namespace PrintKOT
             var headerFont = new Font(bill.FontName, bill.FontSize, FontStyle.Bold);
             var headerFontHeight = (int)headerFont.GetHeight();
 
-            var billFontSize = new Font(bill.FontName, bill.FontSize + 2, FontStyle.Bold);
+            var billFont = new Font(bill.FontName, bill.FontSize + 2, FontStyle.Bold);
             var tableNumberFont = new Font(bill.FontName, bill.FontSize + 3, FontStyle.Bold);
             var tableNumberFontHeight = (int)tableNumberFont.GetHeight();
 
@@ -1008,8 +1008,8 @@ namespace PrintKOT
                     textToPrint = GetTextInMiddle("Table: " + bill.TableNumber, ' ', bill.CharPerLine);
                     if (!BILL_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(lineNumberInPaper))
                     {
-                        ev.Graphics.DrawString(textToPrint, billFontSize, drawBrush, x, y, new StringFormat());
-                        y = y + (int)billFontSize.GetHeight() + 5;
+                        ev.Graphics.DrawString(textToPrint, billFont, drawBrush, x, y, new StringFormat());
+                        y = y + (int)billFont.GetHeight() + 5;
                         BILL_LINE_NUMBER_PRINTED_LOOKUP.Add(lineNumberInPaper, true);
                         if (NextPage(ev, y))
                         {
@@ -1228,7 +1228,7 @@ namespace PrintKOT
             // bill font. GetTextInMiddle throws if the text is wider than that.
             var grandTotalToPrint = GetTextInMiddle("GRAND TOTAL: Rs. " + bill.GrandTotal, ' ', bill.CharPerLineForMostImportant);
 
-            y = PrintTextOnPaperForBill(grandTotalToPrint, bill.CharPerLineForMostImportant, ev, ref lineNumberInPaper, drawBrush, x, y, billFontSize, true);
+            y = PrintTextOnPaperForBill(grandTotalToPrint, bill.CharPerLineForMostImportant, ev, ref lineNumberInPaper, drawBrush, x, y, billFont, true);
 
             if (y == -1)
             {
@@ -1385,7 +1385,7 @@ namespace PrintKOT
         /// </summary>
         private static int PrintTextOnPaperForBill(string text, int charAllowed, PrintPageEventArgs ev, ref int paperLineNumber, SolidBrush drawBrush, int startX, int startY, Font font, bool middleAligned ,int nextLineGap = 5)
         {
-            var headerFontHeight = (int)font.GetHeight();
+            var fontHeight = (int)font.GetHeight();
 
             // For example, 50 characters at 42 per line needs two pieces: 42 characters, then 8.
             var numberOfLinesRequired = (int)Math.Ceiling(((text).Length) / (double)charAllowed);
@@ -1403,7 +1403,7 @@ namespace PrintKOT
                 if (!BILL_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(paperLineNumber))
                 {
                     ev.Graphics.DrawString((middleAligned) ? GetTextInMiddle(lineToPrint, ' ', charAllowed) : lineToPrint, font, drawBrush, startX, startY, new StringFormat());
-                    startY = startY + headerFontHeight + nextLineGap;
+                    startY = startY + fontHeight + nextLineGap;
                     BILL_LINE_NUMBER_PRINTED_LOOKUP.Add(paperLineNumber, true);
                     if (NextPage(ev, startY))
                     {
@@ -1537,7 +1537,7 @@ namespace PrintKOT
         /// </summary>
         private static int PrintTextOnPaperForThermalContent(string text, int charAllowed, PrintPageEventArgs ev, ref int paperLineNumber, SolidBrush drawBrush, int startX, int startY, Font font, bool middleAligned)
         {
-            var headerFontHeight = (int)font.GetHeight();
+            var fontHeight = (int)font.GetHeight();
 
             var numberOfLinesRequired = (int)Math.Ceiling(((text).Length) / (double)charAllowed);
 
@@ -1554,7 +1554,7 @@ namespace PrintKOT
                 if (!THERMAL_CONTENT_LINE_NUMBER_PRINTED_LOOKUP.ContainsKey(paperLineNumber))
                 {
                     ev.Graphics.DrawString((middleAligned) ? GetTextInMiddle(lineToPrint, ' ', charAllowed) : lineToPrint, font, drawBrush, startX, startY, new StringFormat());
-                    startY = startY + headerFontHeight + 5;
+                    startY = startY + fontHeight + 5;
                     THERMAL_CONTENT_LINE_NUMBER_PRINTED_LOOKUP.Add(paperLineNumber, true);
                     if (NextPage(ev, startY))
                     {
