@@ -884,8 +884,6 @@ namespace PrintKOT
             var headerFontHeight = (int)headerFont.GetHeight();
 
             var billFont = new Font(bill.FontName, bill.FontSize + 2, FontStyle.Bold);
-            var tableNumberFont = new Font(bill.FontName, bill.FontSize + 3, FontStyle.Bold);
-            var tableNumberFontHeight = (int)tableNumberFont.GetHeight();
 
             var textToPrint = string.Empty;
 
