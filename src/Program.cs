@@ -1690,35 +1690,35 @@ namespace PrintKOT
             try
             {
                 LogDebug("We are about to Deserialize the response from the server..", true);
-                var linkedrestaurantResult = Newtonsoft.Json.JsonConvert.DeserializeObject<JSONResponse<LongPollingResponse>>(data);
+                var pollingResult = Newtonsoft.Json.JsonConvert.DeserializeObject<JSONResponse<LongPollingResponse>>(data);
                 LogDebug("We have Deserialize the response from the server..", true);
 
-                if (linkedrestaurantResult.IsSuccess)
+                if (pollingResult.IsSuccess)
                 {
                     errorCount = 0;
 
                     // The server's timestamp is stored before printing, so it is kept even if a
                     // later print step throws.
-                    lastPollingTimeStamp = linkedrestaurantResult.Result.TimeStamp;
+                    lastPollingTimeStamp = pollingResult.Result.TimeStamp;
 
                     Console.WriteLine(string.Format("{0} : Processing server response...", DateTime.Now));
 
                     LogDebug("We are sending the response for the processing for KOT");
-                    PrintKOT(linkedrestaurantResult.Result.KOT);
+                    PrintKOT(pollingResult.Result.KOT);
 
                     LogDebug("We are sending the response for the processing for Bill");
-                    PrintBill(linkedrestaurantResult.Result.Bill);
+                    PrintBill(pollingResult.Result.Bill);
 
                     LogDebug("Completed Processing...");
 
                     LogDebug("We are sending the response for the processing for Report");
-                    PrintContent(linkedrestaurantResult.Result.ReportContents);
+                    PrintContent(pollingResult.Result.ReportContents);
 
                     LogDebug("Completed Processing...");
                 }
                 else
                 {
-                    LogDebug("We have go the not success response from the api " + linkedrestaurantResult.S);
+                    LogDebug("We have go the not success response from the api " + pollingResult.S);
                 }
 
             }
@@ -1779,7 +1779,7 @@ namespace PrintKOT
         /// </summary>
         private static void LogError(string text, Exception ex)
         {
-            ConsoleColor aux = Console.ForegroundColor;
+            ConsoleColor previousColor = Console.ForegroundColor;
             Console.ForegroundColor = ConsoleColor.Red;
             Console.WriteLine("......ERROR.......");
             Console.WriteLine(text);
@@ -1811,7 +1811,7 @@ namespace PrintKOT
                 Console.WriteLine("FAILED TO WRITE TO LOG FILE => " + exce.Message);
             }
 
-            Console.ForegroundColor = aux;
+            Console.ForegroundColor = previousColor;
         }
 
 
@@ -1913,8 +1913,8 @@ namespace PrintKOT
 
         private static string GetSettingPath()
         {
-            string codeBase = Assembly.GetExecutingAssembly().Location;
-            string path = Path.GetDirectoryName(codeBase);
+            string assemblyLocation = Assembly.GetExecutingAssembly().Location;
+            string path = Path.GetDirectoryName(assemblyLocation);
             var fileName = "settings.txt";
 
             return Path.Combine(path, fileName);
@@ -1939,8 +1939,8 @@ namespace PrintKOT
 
         private static string GetLogFilePath(int day, int month)
         {
-            string codeBase = Assembly.GetExecutingAssembly().Location;
-            string path = Path.GetDirectoryName(codeBase);
+            string assemblyLocation = Assembly.GetExecutingAssembly().Location;
+            string path = Path.GetDirectoryName(assemblyLocation);
             var fileName = string.Format("log-{0}-{1}.txt", day, month);
 
             return Path.Combine(path, fileName);
